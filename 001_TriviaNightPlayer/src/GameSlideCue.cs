@@ -18,3 +18,5 @@ public readonly record struct GameSlideCue(GameSlideKind Kind, int? QuestionNumb
             : new(GameSlideKind.Other, null);
     }
 }
+
+public enum GameSlideKind { Question, Answer, Other }

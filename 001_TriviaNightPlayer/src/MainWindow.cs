@@ -1,0 +1,244 @@
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Media;
+
+namespace TriviaNightPlayer;
+
+/// <summary>
+/// The host's controls. It creates the game data, the settings and the one audience client, and
+/// joins each to its job.
+/// </summary>
+public sealed class MainWindow : Window
+{
+    private static readonly Brush Gold = new SolidColorBrush(Color.FromRgb(234, 201, 115));
+    private readonly GameData _data;
+    private readonly PlayerSettings _settings;
+    private readonly string _settingsPath;
+    private readonly AudienceClient _audience = new();
+    private readonly ListBox _teams = new() { DisplayMemberPath = nameof(Team.Name), Height = 220 };
+    private readonly ListBox _questions = new() { DisplayMemberPath = nameof(Round.Label), Height = 220 };
+    private readonly TextBox _teamName = new(), _teamNumber = new(), _teamPlayers = new();
+    private readonly CheckBox _teamHidden = Check("Hidden");
+    private readonly TextBox _questionName = new(), _questionNumber = new(), _questionMaxScore = new();
+    private ResultsEntryWindow? _results;
+    private bool _scoresShown;
+
+    public MainWindow()
+    {
+        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QAndAPlayer");
+        _data = new GameData(Path.Combine(folder, "game.db"));
+        _settingsPath = Path.Combine(folder, "settings.json");
+        _settings = PlayerSettings.Load(_settingsPath);
+        Title = "Q & A Player"; Width = 1280; Height = 760; MinWidth = 800; MinHeight = 560;
+        Background = new SolidColorBrush(Color.FromRgb(33, 13, 21)); Foreground = Brushes.White;
+        var root = new DockPanel(); Content = root;
+        var headerText = new TextBlock { Text = "Q & A PLAYER", FontSize = 25, FontWeight = FontWeights.Bold, Foreground = Gold, Margin = new(18, 15, 18, 8) };
+        DockPanel.SetDock(headerText, Dock.Top);
+        root.Children.Add(headerText);
+        var sections = new StackPanel { Orientation = Orientation.Horizontal, Margin = new(6, 0, 6, 6) };
+        root.Children.Add(new ScrollViewer { Content = sections, HorizontalScrollBarVisibility = ScrollBarVisibility.Auto });
+
+        var teams = Section(sections, "TEAMS");
+        teams.Children.Add(_teams);
+        Field(teams, "Name", _teamName); Field(teams, "Number", _teamNumber); Field(teams, "Players", _teamPlayers);
+        teams.Children.Add(_teamHidden);
+        teams.Children.Add(Buttons(("New", () => { _teams.SelectedItem = null; ShowTeam(null); }), ("Save", SaveTeam), ("Delete", DeleteTeam)));
+        _teams.SelectionChanged += (_, _) => ShowTeam(_teams.SelectedItem as Team);
+
+        var questions = Section(sections, "QUESTIONS");
+        questions.Children.Add(_questions);
+        Field(questions, "Name", _questionName); Field(questions, "Number", _questionNumber); Field(questions, "Max score", _questionMaxScore);
+        questions.Children.Add(Buttons(("New", () => { _questions.SelectedItem = null; ShowQuestion(null); }), ("Save", SaveQuestion), ("Delete", DeleteQuestion)));
+        questions.Children.Add(Buttons(("Enter Results", OpenResults)));
+        _questions.SelectionChanged += (_, _) => ShowQuestion(_questions.SelectedItem as Round);
+
+        var game = Section(sections, "SCOREBOARD");
+        Field(game, "Teams per page", Bound(new TextBox(), TextBox.TextProperty, nameof(PlayerSettings.ScoreboardTeamsPerPage)));
+        game.Children.Add(Buttons(("Show Scores", ShowScores), ("Close Scores", CloseScores)));
+        game.Children.Add(Buttons(("Clear Scores", ClearScores)));
+        game.Children.Add(Buttons(("Clear Teams and Scores", ClearTeamsAndScores)));
+
+        LoadTeams(null);
+        LoadQuestions(null);
+        Closed += (_, _) =>
+        {
+            _audience.Close();
+            _settings.Save(_settingsPath);
+        };
+    }
+
+    private static StackPanel Section(Panel parent, string title)
+    {
+        var section = new StackPanel { Width = 240, Margin = new(12, 0, 12, 0) };
+        section.Children.Add(new TextBlock { Text = title, FontSize = 16, FontWeight = FontWeights.Bold, Foreground = Gold, Margin = new(0, 8, 0, 6) });
+        parent.Children.Add(section);
+        return section;
+    }
+
+    private static void Field(Panel parent, string label, Control box)
+    {
+        parent.Children.Add(new TextBlock { Text = label, Margin = new(0, 6, 0, 2) });
+        parent.Children.Add(box);
+    }
+
+    // Check boxes take the system's dark text by default, which the dark window would hide.
+    private static CheckBox Check(string text) => new() { Content = text, Foreground = Brushes.White, Margin = new(0, 6, 0, 0) };
+
+    private static WrapPanel Buttons(params (string Text, Action Click)[] buttons)
+    {
+        var row = new WrapPanel { Margin = new(0, 6, 0, 0) };
+        foreach (var (text, click) in buttons)
+        {
+            var button = new Button { Content = text, Padding = new(10, 3, 10, 3), Margin = new(0, 0, 6, 6) };
+            button.Click += (_, _) => click();
+            row.Children.Add(button);
+        }
+        return row;
+    }
+
+    /// <summary>
+    /// Binds a control to a settings value, so the value is kept in the settings as it is edited.
+    /// </summary>
+    private T Bound<T>(T control, DependencyProperty property, string setting) where T : FrameworkElement
+    {
+        control.SetBinding(property, new Binding(setting) { Source = _settings, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+        return control;
+    }
+
+    private static bool Ask(string question) =>
+        MessageBox.Show(question, "Q & A Player", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
+
+    private static void Tell(string message) =>
+        MessageBox.Show(message, "Q & A Player", MessageBoxButton.OK, MessageBoxImage.Information);
+
+    private void LoadTeams(string? selectedId)
+    {
+        var teams = _data.Teams();
+        _teams.ItemsSource = teams;
+        _teams.SelectedItem = teams.FirstOrDefault(x => x.Id == selectedId);
+    }
+
+    private void ShowTeam(Team? team)
+    {
+        _teamName.Text = team?.Name ?? "";
+        _teamNumber.Text = team?.Number ?? "";
+        _teamPlayers.Text = team?.Players ?? "";
+        _teamHidden.IsChecked = team?.Hidden == true;
+    }
+
+    private void SaveTeam()
+    {
+        // A team that is not in the list yet gets an id as GameData makes them.
+        var id = (_teams.SelectedItem as Team)?.Id ?? Guid.NewGuid().ToString("N")[..26];
+        _data.SaveTeam(new Team(id, _teamName.Text.Trim(), _teamNumber.Text.Trim(), _teamPlayers.Text.Trim(), _teamHidden.IsChecked == true));
+        LoadTeams(id);
+        _results?.RefreshCurrent();
+    }
+
+    private void DeleteTeam()
+    {
+        if (_teams.SelectedItem is not Team team || !Ask($"Delete the team {team.Name} and its results?")) return;
+        _data.DeleteTeam(team.Id);
+        LoadTeams(null);
+        _results?.RefreshCurrent();
+    }
+
+    private void LoadQuestions(string? selectedId)
+    {
+        var rounds = _data.Rounds();
+        _questions.ItemsSource = rounds;
+        _questions.SelectedItem = rounds.FirstOrDefault(x => x.Id == selectedId);
+    }
+
+    private void ShowQuestion(Round? round)
+    {
+        _questionName.Text = round?.Name ?? "";
+        _questionNumber.Text = round?.Number.ToString() ?? "";
+        _questionMaxScore.Text = round?.MaxScore.ToString() ?? "";
+    }
+
+    /// <summary>
+    /// Selects the question with this number, as the results window and the game slides ask.
+    /// </summary>
+    private void SelectQuestion(int number)
+    {
+        _questions.SelectedItem = (_questions.ItemsSource as IEnumerable<Round>)?.FirstOrDefault(x => x.Number == number);
+        if (_questions.SelectedItem is not null) _questions.ScrollIntoView(_questions.SelectedItem);
+    }
+
+    private void SaveQuestion()
+    {
+        var editing = _questions.SelectedItem as Round;
+        if (!int.TryParse(_questionNumber.Text.Trim(), out var number) || !int.TryParse(_questionMaxScore.Text.Trim(), out var maxScore))
+        {
+            Tell("The number and the max score must be whole numbers.");
+            return;
+        }
+        if (_data.QuestionNumberExists(number, editing?.Id))
+        {
+            Tell($"Question {number} already exists.");
+            return;
+        }
+        var id = editing?.Id ?? Guid.NewGuid().ToString("N")[..26];
+        _data.SaveRound(new Round(id, _questionName.Text.Trim(), number, maxScore));
+        LoadQuestions(id);
+    }
+
+    private void DeleteQuestion()
+    {
+        if (_questions.SelectedItem is not Round round || !Ask($"Delete {round.Label} and its results?")) return;
+        _data.DeleteRound(round.Id);
+        LoadQuestions(null);
+        _results?.RefreshCurrent();
+    }
+
+    private void OpenResults()
+    {
+        if (_questions.SelectedItem is not Round question)
+        {
+            Tell("Select a question first.");
+            return;
+        }
+        if (_results is not null)
+        {
+            _results.Activate();
+            _results.SelectQuestion(question.Number);
+            return;
+        }
+        _results = new ResultsEntryWindow(_data, question) { Owner = this };
+        _results.QuestionChanged += SelectQuestion;
+        _results.ResultsChanged += (_, _) => { if (_scoresShown) ShowScores(); };
+        _results.Closed += (_, _) => _results = null;
+        _results.Show();
+    }
+
+    private void ShowScores()
+    {
+        var standings = _data.Standings().Select(x => new AudienceStanding(x.Rank, x.Name, x.Total)).ToList();
+        _scoresShown = _audience.Send(new AudienceMessage("scores", Standings: standings, ScoreboardTeamsPerPage: _settings.ScoreboardTeamsPerPage));
+    }
+
+    private void CloseScores()
+    {
+        _scoresShown = false;
+        _audience.Send(new AudienceMessage("close-scores"));
+    }
+
+    private void ClearScores()
+    {
+        if (!Ask($"Clear all {_data.ResultCount()} results?")) return;
+        _data.ClearScores();
+        _results?.RefreshCurrent();
+    }
+
+    private void ClearTeamsAndScores()
+    {
+        if (!Ask("Clear all teams and their scores?")) return;
+        var (teams, results) = _data.ClearTeamsAndScores();
+        LoadTeams(null);
+        _results?.RefreshCurrent();
+        Tell($"Removed {teams} teams and {results} results.");
+    }
+}
