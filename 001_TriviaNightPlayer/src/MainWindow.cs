@@ -1,8 +1,11 @@
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
+using System.Windows.Threading;
+using Microsoft.Win32;
 
 namespace TriviaNightPlayer;
 
@@ -22,8 +25,15 @@ public sealed class MainWindow : Window
     private readonly TextBox _teamName = new(), _teamNumber = new(), _teamPlayers = new();
     private readonly CheckBox _teamHidden = Check("Hidden");
     private readonly TextBox _questionName = new(), _questionNumber = new(), _questionMaxScore = new();
+    private readonly ListBox _preGameSlides, _gameSlides;
+    private readonly CountdownClock _clock;
+    private readonly TextBox _timerSeconds = new();
+    private readonly CheckBox _showTimer = Check("Show timer on screen");
+    private readonly TextBlock _timeLeft = new() { FontSize = 40, FontWeight = FontWeights.Bold, Foreground = Gold };
+    private readonly DispatcherTimer _ticker = new() { Interval = TimeSpan.FromMilliseconds(250) };
     private ResultsEntryWindow? _results;
     private bool _scoresShown;
+    private int _sentSeconds = -1;
 
     public MainWindow()
     {
@@ -31,6 +41,7 @@ public sealed class MainWindow : Window
         _data = new GameData(Path.Combine(folder, "game.db"));
         _settingsPath = Path.Combine(folder, "settings.json");
         _settings = PlayerSettings.Load(_settingsPath);
+        _clock = new CountdownClock(_settings.TimerSeconds);
         Title = "Q & A Player"; Width = 1280; Height = 760; MinWidth = 800; MinHeight = 560;
         Background = new SolidColorBrush(Color.FromRgb(33, 13, 21)); Foreground = Brushes.White;
         var root = new DockPanel(); Content = root;
@@ -59,12 +70,29 @@ public sealed class MainWindow : Window
         game.Children.Add(Buttons(("Show Scores", ShowScores), ("Close Scores", CloseScores)));
         game.Children.Add(Buttons(("Clear Scores", ClearScores)));
         game.Children.Add(Buttons(("Clear Teams and Scores", ClearTeamsAndScores)));
+        Heading(game, "COUNTDOWN");
+        _timerSeconds.Text = _settings.TimerSeconds.ToString();
+        Field(game, "Seconds", _timerSeconds);
+        game.Children.Add(Buttons(("Start/Pause", StartOrPause), ("Reset", ResetClock)));
+        game.Children.Add(_showTimer);
+        game.Children.Add(_timeLeft);
+        _showTimer.Click += (_, _) => SendTimer();
+
+        var slides = Section(sections, "PRE-GAME SLIDES");
+        _preGameSlides = SlideList(slides, () => _settings.PreGameSlideFolder, x => _settings.PreGameSlideFolder = x, _settings.PreGameSlideSequence, nameof(PlayerSettings.RemoveShownPreGameSlides), false);
+        Heading(slides, "GAME SLIDES");
+        _gameSlides = SlideList(slides, () => _settings.SlideFolder, x => _settings.SlideFolder = x, _settings.SlideSequence, nameof(PlayerSettings.RemoveShownSlides), true);
 
         LoadTeams(null);
         LoadQuestions(null);
+        _ticker.Tick += (_, _) => OnTick();
+        _ticker.Start();
         Closed += (_, _) =>
         {
+            _ticker.Stop();
             _audience.Close();
+            _settings.PreGameSlideSequence = _preGameSlides.Items.Cast<string>().ToList();
+            _settings.SlideSequence = _gameSlides.Items.Cast<string>().ToList();
             _settings.Save(_settingsPath);
         };
     }
@@ -72,10 +100,13 @@ public sealed class MainWindow : Window
     private static StackPanel Section(Panel parent, string title)
     {
         var section = new StackPanel { Width = 240, Margin = new(12, 0, 12, 0) };
-        section.Children.Add(new TextBlock { Text = title, FontSize = 16, FontWeight = FontWeights.Bold, Foreground = Gold, Margin = new(0, 8, 0, 6) });
+        Heading(section, title);
         parent.Children.Add(section);
         return section;
     }
+
+    private static void Heading(Panel parent, string title) =>
+        parent.Children.Add(new TextBlock { Text = title, FontSize = 16, FontWeight = FontWeights.Bold, Foreground = Gold, Margin = new(0, 8, 0, 6) });
 
     private static void Field(Panel parent, string label, Control box)
     {
@@ -240,5 +271,89 @@ public sealed class MainWindow : Window
         LoadTeams(null);
         _results?.RefreshCurrent();
         Tell($"Removed {teams} teams and {results} results.");
+    }
+
+    /// <summary>
+    /// Lets the user pick a folder and fills the list with its files of these kinds, by name.
+    /// </summary>
+    private void ChooseFolder(ListBox list, string? folder, Action<string> setFolder, params string[] extensions)
+    {
+        var dialog = new OpenFolderDialog { InitialDirectory = folder ?? "" };
+        if (dialog.ShowDialog(this) != true) return;
+        setFolder(dialog.FolderName);
+        list.Items.Clear();
+        foreach (var file in Directory.EnumerateFiles(dialog.FolderName).Where(x => extensions.Contains(Path.GetExtension(x).ToLowerInvariant())).Order())
+            list.Items.Add(Path.GetFileName(file));
+    }
+
+    /// <summary>
+    /// One slide sequence: its folder, its ordered list and its own "Remove shown" flag.
+    /// </summary>
+    private ListBox SlideList(Panel parent, Func<string?> folder, Action<string> setFolder, List<string> names, string removeShownSetting, bool gameSlides)
+    {
+        var list = new ListBox { Height = 160 };
+        foreach (var name in names) list.Items.Add(name);
+        var removeShown = Bound(Check("Remove shown"), ToggleButton.IsCheckedProperty, removeShownSetting);
+        void Show() => ShowSlide(list, folder(), removeShown.IsChecked == true, gameSlides);
+        list.MouseDoubleClick += (_, _) => Show();
+        parent.Children.Add(Buttons(("Folder…", () => ChooseFolder(list, folder(), setFolder, ".png", ".jpg", ".jpeg", ".bmp"))));
+        parent.Children.Add(list);
+        parent.Children.Add(removeShown);
+        parent.Children.Add(Buttons(("Show", Show)));
+        return list;
+    }
+
+    private void ShowSlide(ListBox list, string? folder, bool removeShown, bool gameSlide)
+    {
+        if ((list.SelectedItem ?? (list.Items.Count > 0 ? list.Items[0] : null)) is not string name || folder is null) return;
+        if (!_audience.Send(new AudienceMessage("image", Path.Combine(folder, name)))) return;
+        // A slide takes the scoreboard's place on the display.
+        _scoresShown = false;
+        // A game slide such as 12a or 12b brings its question forward here and in the results window.
+        if (gameSlide && GameSlideCue.FromFileName(name).QuestionNumber is { } number)
+        {
+            SelectQuestion(number);
+            _results?.SelectQuestion(number);
+        }
+        // The same rules as the playlist: with removal on the shown slide leaves the list, and the
+        // selection wraps at the end.
+        list.SelectedItem = MusicPlaylistAdvance.Next(list.Items, name, list.SelectedIndex, removeShown);
+    }
+
+    private void StartOrPause()
+    {
+        if (_clock.IsRunning) _clock.Pause(DateTimeOffset.Now);
+        else _clock.Start(DateTimeOffset.Now);
+    }
+
+    private void ResetClock()
+    {
+        try
+        {
+            _clock.Reset(int.TryParse(_timerSeconds.Text.Trim(), out var seconds) ? seconds : 0);
+            _settings.TimerSeconds = _clock.DurationSeconds;
+        }
+        catch (ArgumentOutOfRangeException)
+        {
+            Tell("The countdown takes 10 to 3600 seconds.");
+            _timerSeconds.Text = _clock.DurationSeconds.ToString();
+        }
+    }
+
+    private void OnTick()
+    {
+        var now = DateTimeOffset.Now;
+        _clock.Tick(now);
+        var seconds = _clock.RemainingSeconds(now);
+        _timeLeft.Text = CountdownClock.Format(seconds);
+        // Only a display that is already up gets the seconds, so a running clock alone never
+        // starts it.
+        if (seconds != _sentSeconds && _audience.IsRunning) SendTimer();
+    }
+
+    private void SendTimer()
+    {
+        _sentSeconds = _clock.RemainingSeconds(DateTimeOffset.Now);
+        _audience.Send(new AudienceMessage("timer", TimerSeconds: _sentSeconds, TimerVisible: _showTimer.IsChecked == true));
     }
 }
