@@ -25,12 +25,15 @@ public sealed class MainWindow : Window
     private readonly TextBox _teamName = new(), _teamNumber = new(), _teamPlayers = new();
     private readonly CheckBox _teamHidden = Check("Hidden");
     private readonly TextBox _questionName = new(), _questionNumber = new(), _questionMaxScore = new();
-    private readonly ListBox _preGameSlides, _gameSlides;
+    private readonly ListBox _preGameSlides, _gameSlides, _playlist;
     private readonly CountdownClock _clock;
     private readonly TextBox _timerSeconds = new();
     private readonly CheckBox _showTimer = Check("Show timer on screen");
     private readonly TextBlock _timeLeft = new() { FontSize = 40, FontWeight = FontWeights.Bold, Foreground = Gold };
     private readonly DispatcherTimer _ticker = new() { Interval = TimeSpan.FromMilliseconds(250) };
+    private readonly MediaPlayer _player = new();
+    private readonly TextBlock _nowPlaying = new() { Foreground = Gold, TextWrapping = TextWrapping.Wrap, Margin = new(0, 0, 0, 4) };
+    private string? _playing;
     private ResultsEntryWindow? _results;
     private bool _scoresShown;
     private int _sentSeconds = -1;
@@ -83,6 +86,17 @@ public sealed class MainWindow : Window
         Heading(slides, "GAME SLIDES");
         _gameSlides = SlideList(slides, () => _settings.SlideFolder, x => _settings.SlideFolder = x, _settings.SlideSequence, nameof(PlayerSettings.RemoveShownSlides), true);
 
+        var music = Section(sections, "MUSIC");
+        _playlist = FolderList(music, _settings.Playlist, () => _settings.MusicFolder, x => _settings.MusicFolder = x, ".mp3", ".wav", ".wma", ".m4a");
+        music.Children.Add(Buttons(("Play", () => PlayTrack(SelectedOrFirst(_playlist))), ("Next", PlayNext), ("Stop", StopMusic)));
+        music.Children.Add(_nowPlaying);
+        Field(music, "Volume", Bound(new Slider { Minimum = 0, Maximum = 100 }, RangeBase.ValueProperty, nameof(PlayerSettings.Volume)));
+        music.Children.Add(Bound(Check("Fade In"), ToggleButton.IsCheckedProperty, nameof(PlayerSettings.FadeIn)));
+        music.Children.Add(Bound(Check("Fade Out"), ToggleButton.IsCheckedProperty, nameof(PlayerSettings.FadeOut)));
+        music.Children.Add(Bound(Check("Remove Played"), ToggleButton.IsCheckedProperty, nameof(PlayerSettings.RemovePlayed)));
+        Field(music, "Fade seconds", Bound(new TextBox(), TextBox.TextProperty, nameof(PlayerSettings.FadeSeconds)));
+        _player.MediaEnded += (_, _) => PlayNext();
+
         LoadTeams(null);
         LoadQuestions(null);
         _ticker.Tick += (_, _) => OnTick();
@@ -90,7 +104,10 @@ public sealed class MainWindow : Window
         Closed += (_, _) =>
         {
             _ticker.Stop();
+            _player.Stop();
+            _player.Close();
             _audience.Close();
+            _settings.Playlist = _playlist.Items.Cast<string>().ToList();
             _settings.PreGameSlideSequence = _preGameSlides.Items.Cast<string>().ToList();
             _settings.SlideSequence = _gameSlides.Items.Cast<string>().ToList();
             _settings.Save(_settingsPath);
@@ -289,15 +306,23 @@ public sealed class MainWindow : Window
     /// <summary>
     /// One slide sequence: its folder, its ordered list and its own "Remove shown" flag.
     /// </summary>
-    private ListBox SlideList(Panel parent, Func<string?> folder, Action<string> setFolder, List<string> names, string removeShownSetting, bool gameSlides)
+    private ListBox FolderList(Panel parent, List<string> names, Func<string?> folder, Action<string> setFolder, params string[] extensions)
     {
         var list = new ListBox { Height = 160 };
         foreach (var name in names) list.Items.Add(name);
+        parent.Children.Add(Buttons(("Folder…", () => ChooseFolder(list, folder(), setFolder, extensions))));
+        parent.Children.Add(list);
+        return list;
+    }
+
+    private static string? SelectedOrFirst(ListBox list) => (list.SelectedItem ?? list.Items.Cast<object>().FirstOrDefault()) as string;
+
+    private ListBox SlideList(Panel parent, Func<string?> folder, Action<string> setFolder, List<string> names, string removeShownSetting, bool gameSlides)
+    {
+        var list = FolderList(parent, names, folder, setFolder, ".png", ".jpg", ".jpeg", ".bmp");
         var removeShown = Bound(Check("Remove shown"), ToggleButton.IsCheckedProperty, removeShownSetting);
         void Show() => ShowSlide(list, folder(), removeShown.IsChecked == true, gameSlides);
         list.MouseDoubleClick += (_, _) => Show();
-        parent.Children.Add(Buttons(("Folder…", () => ChooseFolder(list, folder(), setFolder, ".png", ".jpg", ".jpeg", ".bmp"))));
-        parent.Children.Add(list);
         parent.Children.Add(removeShown);
         parent.Children.Add(Buttons(("Show", Show)));
         return list;
@@ -305,7 +330,7 @@ public sealed class MainWindow : Window
 
     private void ShowSlide(ListBox list, string? folder, bool removeShown, bool gameSlide)
     {
-        if ((list.SelectedItem ?? (list.Items.Count > 0 ? list.Items[0] : null)) is not string name || folder is null) return;
+        if (SelectedOrFirst(list) is not { } name || folder is null) return;
         if (!_audience.Send(new AudienceMessage("image", Path.Combine(folder, name)))) return;
         // A slide takes the scoreboard's place on the display.
         _scoresShown = false;
@@ -349,11 +374,52 @@ public sealed class MainWindow : Window
         // Only a display that is already up gets the seconds, so a running clock alone never
         // starts it.
         if (seconds != _sentSeconds && _audience.IsRunning) SendTimer();
+        UpdateVolume();
     }
 
     private void SendTimer()
     {
         _sentSeconds = _clock.RemainingSeconds(DateTimeOffset.Now);
         _audience.Send(new AudienceMessage("timer", TimerSeconds: _sentSeconds, TimerVisible: _showTimer.IsChecked == true));
+    }
+
+    private void PlayTrack(string? name)
+    {
+        _player.Stop();
+        _playing = null;
+        _nowPlaying.Text = "";
+        if (name is null || _settings.MusicFolder is null) return;
+        _player.Open(new Uri(Path.Combine(_settings.MusicFolder, name)));
+        _player.Play();
+        _playing = name;
+        _nowPlaying.Text = name;
+        _playlist.SelectedItem = name;
+    }
+
+    private void PlayNext() =>
+        PlayTrack(MusicPlaylistAdvance.Next(_playlist.Items, _playing, _playlist.SelectedIndex, _settings.RemovePlayed) as string);
+
+    private void StopMusic()
+    {
+        // Read before Stop, which rewinds the track.
+        var hasPlayed = _player.Position > TimeSpan.Zero;
+        _player.Stop();
+        if (_settings.RemovePlayed) MusicPlaylistAdvance.RemovePlayed(_playlist.Items, _playing, hasPlayed);
+        _playing = null;
+        _nowPlaying.Text = "";
+    }
+
+    /// <summary>
+    /// The volume setting, faded in from the track's start and out over its end.
+    /// </summary>
+    private void UpdateVolume()
+    {
+        var volume = _settings.Volume / 100;
+        var fade = TimeSpan.FromSeconds(_settings.FadeSeconds);
+        var position = _player.Position;
+        var length = _player.NaturalDuration.HasTimeSpan ? _player.NaturalDuration.TimeSpan : TimeSpan.Zero;
+        _player.Volume = _settings.FadeOut && MusicFadeMath.IsInEndFade(position, length, fade) ? MusicFadeMath.Linear(volume, 0, position - (length - fade), fade)
+            : _settings.FadeIn ? MusicFadeMath.Linear(0, volume, position, fade)
+            : volume;
     }
 }
