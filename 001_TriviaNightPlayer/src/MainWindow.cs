@@ -304,7 +304,7 @@ public sealed class MainWindow : Window
     }
 
     /// <summary>
-    /// One slide sequence: its folder, its ordered list and its own "Remove shown" flag.
+    /// An ordered list of file names, as the settings keep it, under the button that picks its folder.
     /// </summary>
     private ListBox FolderList(Panel parent, List<string> names, Func<string?> folder, Action<string> setFolder, params string[] extensions)
     {
@@ -317,6 +317,9 @@ public sealed class MainWindow : Window
 
     private static string? SelectedOrFirst(ListBox list) => (list.SelectedItem ?? list.Items.Cast<object>().FirstOrDefault()) as string;
 
+    /// <summary>
+    /// One slide sequence: its folder, its ordered list and its own "Remove shown" flag.
+    /// </summary>
     private ListBox SlideList(Panel parent, Func<string?> folder, Action<string> setFolder, List<string> names, string removeShownSetting, bool gameSlides)
     {
         var list = FolderList(parent, names, folder, setFolder, ".png", ".jpg", ".jpeg", ".bmp");
