@@ -23,7 +23,8 @@ public sealed class SettingsAndPipeTests
             Assert.Equal(new[] { "b.mp3", "a.mp3" }, loaded.Playlist);
 
             File.WriteAllText(path, "{ not json");
-            Assert.Equal((50.0, 60, 7), (PlayerSettings.Load(path).Volume, PlayerSettings.Load(path).TimerSeconds, PlayerSettings.Load(path).ScoreboardTeamsPerPage));
+            var defaults = PlayerSettings.Load(path);
+            Assert.Equal((50.0, 60, 7), (defaults.Volume, defaults.TimerSeconds, defaults.ScoreboardTeamsPerPage));
         }
         finally
         {
