@@ -46,8 +46,10 @@ namespace TriviaNightPlayer
             if (monitors.Count > 1)
             {
                 var b = monitors[1];
-                Left = b.Left; Top = b.Top;
-                Width = b.Right - b.Left; Height = b.Bottom - b.Top;
+                // The bounds are physical pixels; the window is placed in device-independent units.
+                var dpi = VisualTreeHelper.GetDpi(this);
+                Left = b.Left / dpi.DpiScaleX; Top = b.Top / dpi.DpiScaleY;
+                Width = (b.Right - b.Left) / dpi.DpiScaleX; Height = (b.Bottom - b.Top) / dpi.DpiScaleY;
             }
             else
             {
