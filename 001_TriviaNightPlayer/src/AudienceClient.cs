@@ -27,6 +27,7 @@ internal sealed class AudienceClient : IDisposable
                 var executable = Path.Combine(AppContext.BaseDirectory, "AudienceDisplay", "QAndAAudienceDisplay.exe");
                 if (!File.Exists(executable)) throw new FileNotFoundException("Audience display executable is missing from the AudienceDisplay folder.", executable);
                 _process?.Dispose();
+                _process = null;
                 _process = Process.Start(new ProcessStartInfo(executable, _pipeName) { UseShellExecute = false })
                     ?? throw new IOException("Audience display did not start.");
             }
