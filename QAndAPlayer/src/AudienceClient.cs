@@ -52,7 +52,7 @@ internal sealed class AudienceClient : IDisposable
     public void Close()
     {
         if (!IsRunning) return;
-        Send(new AudienceMessage("exit", null, null, 7, 0, false));
+        Send(new AudienceMessage("exit"));
         // The display gets 1.5 seconds to exit after the exit command, then it is killed.
         if (_process != null && !_process.WaitForExit(1500)) _process.Kill();
         _process?.Dispose();
