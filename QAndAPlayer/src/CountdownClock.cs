@@ -18,8 +18,7 @@ public sealed class CountdownClock
 
     public int RemainingSeconds(DateTimeOffset now)
     {
-        var ending = _endsAt;
-        var remaining = ending.HasValue ? (ending.Value - now).TotalSeconds : _remainingSeconds;
+        var remaining = _endsAt is { } ending ? (ending - now).TotalSeconds : _remainingSeconds;
         // Rounds up so 0.2 seconds left shows as 1, and clamps so an overshoot shows as 0.
         return (int)Math.Ceiling(Math.Max(0, remaining));
     }
