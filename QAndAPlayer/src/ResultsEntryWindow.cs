@@ -84,18 +84,18 @@ public sealed class ResultsEntryWindow : Window
         if (_questions.SelectedItem is not Round question) return;
         // Numeric team numbers sort first in numeric order so that 10 follows 9; blank or
         // non-numeric numbers sort last, then by name.
-        var selections = _data.Standings(question.Id, true)
+        var rows = _data.Standings(question.Id, true)
             .OrderBy(x => int.TryParse(x.Number, out var number) ? number : int.MaxValue)
             .ThenBy(x => x.Name)
             .Select(x => new EntryRow(x.TeamId, string.IsNullOrWhiteSpace(x.RoundScore) ? "" : "✓", x.Name, x.Number, x.RoundScore ?? "", x.Joker ? "Y" : "N", x.Total))
             .ToList();
-        _teams.ItemsSource = selections;
+        _teams.ItemsSource = rows;
         // A row counts as entered only when its score is not blank, matching the tick in the first
         // column.
-        _counts.Text = $"Results Entered {selections.Count(x => x.Status.Length > 0)}     Total Teams {selections.Count}";
+        _counts.Text = $"Results Entered {rows.Count(x => x.Status.Length > 0)}     Total Teams {rows.Count}";
         // The grid gets a fresh list on every refresh, so the selection is matched again by team
         // id to keep the edited team highlighted.
-        if (selectedTeamId is not null) _teams.SelectedItem = selections.FirstOrDefault(x => x.TeamId == selectedTeamId);
+        if (selectedTeamId is not null) _teams.SelectedItem = rows.FirstOrDefault(x => x.TeamId == selectedTeamId);
     }
 
     private void EditSelectedScore()
