@@ -193,10 +193,9 @@ public sealed class GameData
         c.CommandText = "SELECT Score,Joker FROM Results WHERE TeamID=$team AND RoundID=$round LIMIT 1";
         c.Parameters.AddWithValue("$team", teamId); c.Parameters.AddWithValue("$round", roundId);
         using var r = c.ExecuteReader(); if (!r.Read()) return (null, false);
-        var raw = Read(r,0);
         // An empty or non-numeric stored score comes back as null, while the joker flag is still
         // returned.
-        return (int.TryParse(raw, out var score) ? score : null, r.GetInt32(1) != 0);
+        return (int.TryParse(Read(r, 0), out var score) ? score : null, r.GetInt32(1) != 0);
     }
 
     /// <summary>
