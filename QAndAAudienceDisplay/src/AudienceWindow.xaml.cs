@@ -89,12 +89,11 @@ namespace TriviaNightPlayer
             var fontSize = Math.Clamp(rowHeight * 0.75, 30, 88);
             foreach (var standing in page)
             {
-                var rankText = $"{standing.Rank}.";
                 var grid = new Grid();
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(140) });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(160) });
-                var left = new TextBlock { Text = rankText, Foreground = Brushes.White, FontSize = fontSize, VerticalAlignment = VerticalAlignment.Center };
+                var left = new TextBlock { Text = $"{standing.Rank}.", Foreground = Brushes.White, FontSize = fontSize, VerticalAlignment = VerticalAlignment.Center };
                 var name = new TextBlock { Text = standing.Name, Foreground = Brushes.White, FontSize = fontSize, VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis };
                 var total = new TextBlock { Text = standing.Total.ToString(), Foreground = Brushes.White, FontSize = fontSize, FontWeight = FontWeights.Bold, TextAlignment = TextAlignment.Right, VerticalAlignment = VerticalAlignment.Center };
                 Grid.SetColumn(left, 0); Grid.SetColumn(name, 1); Grid.SetColumn(total, 2);
