@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 
 namespace TriviaNightPlayer;
@@ -54,12 +55,12 @@ public sealed class ResultsEntryWindow : Window
         });
         DockPanel.SetDock(foot, Dock.Bottom);
         root.Children.Add(foot);
-        _teams.Columns.Add(new DataGridTextColumn { Header = "✓", Binding = new System.Windows.Data.Binding(nameof(EntryRow.Status)), Width = 38 });
-        _teams.Columns.Add(new DataGridTextColumn { Header = "Team Name", Binding = new System.Windows.Data.Binding(nameof(EntryRow.Name)), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-        _teams.Columns.Add(new DataGridTextColumn { Header = "Team #", Binding = new System.Windows.Data.Binding(nameof(EntryRow.Number)), Width = 90 });
-        _teams.Columns.Add(new DataGridTextColumn { Header = "Score", Binding = new System.Windows.Data.Binding(nameof(EntryRow.Score)), Width = 80 });
-        _teams.Columns.Add(new DataGridTextColumn { Header = "Double Points", Binding = new System.Windows.Data.Binding(nameof(EntryRow.DoublePoints)), Width = 120 });
-        _teams.Columns.Add(new DataGridTextColumn { Header = "Total Points", Binding = new System.Windows.Data.Binding(nameof(EntryRow.Total)), Width = 110 });
+        _teams.Columns.Add(new DataGridTextColumn { Header = "✓", Binding = new Binding(nameof(EntryRow.Status)), Width = 38 });
+        _teams.Columns.Add(new DataGridTextColumn { Header = "Team Name", Binding = new Binding(nameof(EntryRow.Name)), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+        _teams.Columns.Add(new DataGridTextColumn { Header = "Team #", Binding = new Binding(nameof(EntryRow.Number)), Width = 90 });
+        _teams.Columns.Add(new DataGridTextColumn { Header = "Score", Binding = new Binding(nameof(EntryRow.Score)), Width = 80 });
+        _teams.Columns.Add(new DataGridTextColumn { Header = "Double Points", Binding = new Binding(nameof(EntryRow.DoublePoints)), Width = 120 });
+        _teams.Columns.Add(new DataGridTextColumn { Header = "Total Points", Binding = new Binding(nameof(EntryRow.Total)), Width = 110 });
         _teams.MouseDoubleClick += (_, _) => EditSelectedScore();
         root.Children.Add(_teams);
         _questions.ItemsSource = _data.Rounds();
